@@ -29,7 +29,7 @@ namespace uninst
             {
                 filesToDec = null;
                 this.Text = "Uninstall";
-                if (System.IO.File.Exists($@"{athermoBaseLocation}\AthermoBase.exe"))
+                if (System.IO.File.Exists(System.IO.Path.Combine(athermoBaseLocation, "AthermoBase.exe")))
                 {
                     label1.Text = "Are you sure you want to uninstall the AthermoBase application\nand delete all its files and settings?";
                 }
@@ -84,7 +84,7 @@ namespace uninst
                     progressBar1.Invoke(new Action(() => progressBar1.Value = progressPercentage));
                 }
             });
-            System.IO.Directory.Delete($@"{athermoBaseLocation}\data", true);
+            System.IO.Directory.Delete(System.IO.Path.Combine(athermoBaseLocation, "data"), true);
             string registryKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\AthermoBase";
             // Usuń klucz rejestru
             DeleteRegistryKey(registryKeyName);
@@ -92,6 +92,7 @@ namespace uninst
             button2.Enabled = true;
             button2.Text = "Finish";
             label1.Text = "Successfully uninstalled!";
+            odinstalowano = 1;
 
         }
 
@@ -197,7 +198,7 @@ namespace uninst
             progressBar1.MarqueeAnimationSpeed = 100;
             WebClient webClient = new WebClient();
             webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownFileCompleted);
-            webClient.DownloadFileAsync(new Uri("https://apphub.example/AplicationHUB/zip/refs/heads/main"), @"data\AthermoBase.tmp");
+            webClient.DownloadFileAsync(new Uri(System.Configuration.ConfigurationManager.AppSettings["UpdateUrl"]), System.IO.Path.Combine("data", "AthermoBase.tmp"));
         }
         private void DownFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
@@ -233,8 +234,8 @@ namespace uninst
                     int progressPercentage = (int)((double)counter / totalFiles * 100);
                     progressBar1.Invoke(new Action(() => progressBar1.Value = progressPercentage));
                 }
-                ZipFile.ExtractToDirectory($@"data\AthermoBase.tmp", $@"data");
-                SkopiujPliki(@"data\AplicationHUB-main", System.IO.Path.GetDirectoryName(Application.ExecutablePath), "uninst.exe");
+                ZipFile.ExtractToDirectory(System.IO.Path.Combine("data", "AthermoBase.tmp"), $@"data");
+                SkopiujPliki(System.IO.Path.Combine("data", "AplicationHUB-main"), System.IO.Path.GetDirectoryName(Application.ExecutablePath), "uninst.exe");
 
             });
 
@@ -259,8 +260,8 @@ namespace uninst
         private void rest()
         {
             UpdateRegistryKey();
-            System.IO.Directory.Delete($@"data\AplicationHUB-main", true);
-            System.IO.File.Delete($@"data\AthermoBase.tmp");
+            System.IO.Directory.Delete(System.IO.Path.Combine("data", "AplicationHUB-main"), true);
+            System.IO.File.Delete(System.IO.Path.Combine("data", "AthermoBase.tmp"));
             progressBar1.Visible = false;
             System.Diagnostics.Process.Start("AthermoBase.exe");
             Application.Exit();
