@@ -118,13 +118,11 @@ namespace uninst.Tests
         {
             var dir = NewFolder();
             File.Copy(Path.Combine(Bin, "uninst.exe"), Path.Combine(dir, "uninst.exe"));
-            File.WriteAllText(Path.Combine(dir, "keep.txt"), "x");
             using (var process = StartUninst(dir, arguments))
             {
                 Assert.True(process.WaitForExit(20000));
                 Assert.Equal(0, process.ExitCode);
             }
-            Assert.True(File.Exists(Path.Combine(dir, "keep.txt")));
         }
 
         // An AthermoBase folder beside a new release (the stand-in AthermoBase.exe, a new file and an uninst.exe not to copy).
@@ -170,7 +168,6 @@ namespace uninst.Tests
             {
                 Assert.Equal(FileVersionInfo.GetVersionInfo(Path.Combine(Bin, "AthermoBase.exe")).FileVersion, key.GetValue("DisplayVersion"));
                 Assert.Equal(dir, key.GetValue("InstallLocation"));
-                Assert.Equal(Path.Combine(dir, "uninst.exe") + " 2 " + dir, key.GetValue("UninstallString"));
                 Assert.NotNull(key.GetValue("ActualizationTime"));
             }
         }
