@@ -202,6 +202,12 @@ namespace uninst
         }
         private void DownFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show("Error: " + e.Error.Message);
+                Application.Exit();
+                return;
+            }
             DeleteFilesandActualizate();
         }
 
@@ -243,7 +249,7 @@ namespace uninst
         }
         private static void SkopiujPliki(string folderZrodlowy, string folderDocelowy, string plikDoPominiecia)
         {
-            string[] wszystkiePliki = System.IO.Directory.GetFiles(folderZrodlowy);
+            string[] wszystkiePliki = System.IO.Directory.GetFiles(folderZrodlowy, "*", System.IO.SearchOption.AllDirectories);
 
             foreach (string aktualnyPlik in wszystkiePliki)
             {
@@ -252,7 +258,8 @@ namespace uninst
                 // Pomija plik "uninst.exe" podczas kopiowania
                 if (nazwaPliku != plikDoPominiecia)
                 {
-                    string docelowaSciezka = System.IO.Path.Combine(folderDocelowy, nazwaPliku);
+                    string docelowaSciezka = System.IO.Path.Combine(folderDocelowy, aktualnyPlik.Substring(folderZrodlowy.Length + 1));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(docelowaSciezka));
                     System.IO.File.Copy(aktualnyPlik, docelowaSciezka, true);
                 }
             }

@@ -125,7 +125,7 @@ namespace uninst.Tests
             }
         }
 
-        // An AthermoBase folder beside a new release (the stand-in AthermoBase.exe, a new file and an uninst.exe not to copy).
+        // An AthermoBase folder beside a new release (the stand-in AthermoBase.exe, new files, one in a subfolder, and an uninst.exe not to copy).
         static string MakeAthermoBaseFolder(string hubRelease, string updateUrl)
         {
             var dir = NewFolder();
@@ -136,7 +136,8 @@ namespace uninst.Tests
             foreach (var file in new[] { "AthermoBase.exe", "keep.txt", "drop.txt", Path.Combine("data", "sub", "old.txt") })
                 File.WriteAllText(Path.Combine(dir, file), "old");
 
-            Directory.CreateDirectory(hubRelease);
+            Directory.CreateDirectory(Path.Combine(hubRelease, "games"));
+            File.WriteAllText(Path.Combine(hubRelease, "games", "game.txt"), "new");
             File.Copy(Path.Combine(Bin, "AthermoBase.exe"), Path.Combine(hubRelease, "AthermoBase.exe"));
             File.WriteAllText(Path.Combine(hubRelease, "new.txt"), "new");
             File.WriteAllText(Path.Combine(hubRelease, "uninst.exe"), "not to copy");
@@ -159,7 +160,7 @@ namespace uninst.Tests
                 Assert.Contains("AthermoBase started in " + dir, output);
             }
 
-            Assert.Equal(new[] { "AthermoBase.exe", "keep.txt", "new.txt", "uninst.exe", "uninst.exe.config" },
+            Assert.Equal(new[] { "AthermoBase.exe", "game.txt", "keep.txt", "new.txt", "uninst.exe", "uninst.exe.config" },
                 Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, "uninst.exe")), File.ReadAllBytes(Path.Combine(dir, "uninst.exe")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, "AthermoBase.exe")), File.ReadAllBytes(Path.Combine(dir, "AthermoBase.exe")));
@@ -180,6 +181,18 @@ namespace uninst.Tests
             ZipFile.CreateFromDirectory(hubRelease, Path.Combine(dir, "data", "AthermoBase.tmp"), CompressionLevel.Optimal, true);
 
             UpdateAndCheck(dir, "1");
+        }
+
+        [Fact]
+        public void FailedDownloadLeavesFilesInPlace()
+        {
+            var dir = MakeAthermoBaseFolder(NewFolder(), "http://127.0.0.1:9/unused");
+            using (var process = StartUninst(dir, "3 uninst.exe uninst.exe.config AthermoBase.tmp keep.txt"))
+            {
+                if (!process.WaitForExit(6000)) process.Kill();
+            }
+
+            Assert.True(File.Exists(Path.Combine(dir, "drop.txt")));
         }
 
         [Fact]
