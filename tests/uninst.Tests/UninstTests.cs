@@ -162,6 +162,7 @@ namespace uninst.Tests
 
             Assert.Equal(new[] { "AthermoBase.exe", "game.txt", "keep.txt", "new.txt", "uninst.exe", "uninst.exe.config" },
                 Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.True(File.Exists(Path.Combine(dir, "games", "game.txt")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, "uninst.exe")), File.ReadAllBytes(Path.Combine(dir, "uninst.exe")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, "AthermoBase.exe")), File.ReadAllBytes(Path.Combine(dir, "AthermoBase.exe")));
             Assert.False(Directory.Exists(Path.Combine(dir, "data", "AplicationHUB-main")));
