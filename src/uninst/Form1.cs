@@ -10,7 +10,7 @@ namespace uninst
 {
     public partial class Form1 : Form
     {
-        string[] filesToDec;
+        string[] excludedFiles;
         private int odinstaluj = 0;
         private int odinstalowano = 0;
         private string athermoBaseLocation;
@@ -19,7 +19,7 @@ namespace uninst
         {
             InitializeComponent();
             this.odinstaluj = uninstall;
-            this.filesToDec = FileList;
+            this.excludedFiles = FileList;
             this.athermoBaseLocation = athermoBaseLocation;
         }
 
@@ -27,7 +27,7 @@ namespace uninst
         {
             if (this.odinstaluj == 2)
             {
-                filesToDec = null;
+                excludedFiles = null;
                 this.Text = "Uninstall";
                 if (System.IO.File.Exists(System.IO.Path.Combine(athermoBaseLocation, "AthermoBase.exe")))
                 {
@@ -226,7 +226,7 @@ namespace uninst
                 foreach (var file in directory.GetFiles("*", System.IO.SearchOption.AllDirectories))
                 {
                     // Sprawdzanie, czy nazwa pliku znajduje się na liście do wykluczenia
-                    if (!filesToDec.Contains(file.Name))
+                    if (!excludedFiles.Contains(file.Name))
                     {
                         listBox1.Invoke(new Action(() => listBox1.Items.Add($"{DateTime.Now.ToString()} - Deleting: {file.Name}")));
                         file.Delete();
