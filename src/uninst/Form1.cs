@@ -66,8 +66,7 @@ namespace uninst
             label1.Invoke(new Action(() => label1.Text = "Uninstalling AthermoBase"));
             listBox1.Invoke(new Action(() => listBox1.Visible = true));
             progressBar1.Invoke(new Action(() => progressBar1.Visible = true));
-            string appDirectory = athermoBaseLocation;
-            var directory = new System.IO.DirectoryInfo(appDirectory);
+            var directory = new System.IO.DirectoryInfo(athermoBaseLocation);
             var totalFiles = directory.GetFiles("*", System.IO.SearchOption.AllDirectories).Length;
             var counter = 0;
             await Task.Run(() =>
@@ -174,8 +173,7 @@ namespace uninst
                             subKey.SetValue("UninstallString", uninstallString);
                             subKey.SetValue("Publisher", "App_Publisher");
                             subKey.SetValue("DisplayIcon", "AthermoBase.exe");
-                            uint estimatedSizeUInt32 = Convert.ToUInt32(estimatedSize);
-                            subKey.SetValue("EstimatedSize", estimatedSizeUInt32, Microsoft.Win32.RegistryValueKind.DWord);
+                            subKey.SetValue("EstimatedSize", Convert.ToUInt32(estimatedSize), Microsoft.Win32.RegistryValueKind.DWord);
                             subKey.SetValue("Comments", "AthermoBase Games Launcher by App_Publisher");
                             subKey.SetValue("HelpLink", "https://apphub.example/AplicationHUB");
                             subKey.SetValue("ActualizationTime", DateTime.Now.ToString("G"));
@@ -240,7 +238,7 @@ namespace uninst
                     int progressPercentage = (int)((double)counter / totalFiles * 100);
                     progressBar1.Invoke(new Action(() => progressBar1.Value = progressPercentage));
                 }
-                ZipFile.ExtractToDirectory(System.IO.Path.Combine("data", "AthermoBase.tmp"), $@"data");
+                ZipFile.ExtractToDirectory(System.IO.Path.Combine("data", "AthermoBase.tmp"), "data");
                 SkopiujPliki(System.IO.Path.Combine("data", "AplicationHUB-main"), System.IO.Path.GetDirectoryName(Application.ExecutablePath), "uninst.exe");
 
             });
